@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CPLink
+{
+    public partial class App : Application
+    {
+    }
+}
