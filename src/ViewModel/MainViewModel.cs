@@ -516,6 +516,11 @@ namespace CPLink.ViewModel
 
             this.SaveSettings = new RelayCommand(() =>
             {
+                // Until the device reports its version there is no parameter set to send.
+                if (this.parameterDictionary == null)
+                {
+                    return;
+                }
                 this.IsWorking = true;
                 this.IsIndeterminate = false;
                 this.ProgressVisible = true;
@@ -931,6 +936,11 @@ namespace CPLink.ViewModel
         /// </summary>
         private void AllowLoad()
         {
+            // Before the device reports its version there are no parameters to allow.
+            if (this.parameterDictionary == null)
+            {
+                return;
+            }
             foreach (KeyValuePair<CommandEnum, Parameter> kvp in this.parameterDictionary)
             {
                 kvp.Value.AllowLoad = true;
