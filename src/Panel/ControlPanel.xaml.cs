@@ -200,6 +200,8 @@ namespace CPLink.Panel
             dispatcher = Application.Current.Dispatcher;
             InitializeComponent();
 
+            // Creating one runs the static constructor here, so the shared lamp brushes belong to
+            // the UI thread and not to the worker that first reads them.
             LedProperties dummy = new LedProperties(null, null);
 
             backgroundWorker = new BackgroundWorker();
@@ -235,8 +237,8 @@ namespace CPLink.Panel
                     update.LED3 = GetLedProperties(led3y, led3g);
                     update.LED4 = GetLedProperties(led4y, led4g);
 
-                    update.LEDplus = GetPlusMinusLedProperies(Led.LedPlus);
-                    update.LEDminus = GetPlusMinusLedProperies(Led.LedMinus);
+                    update.LEDplus = GetPlusMinusLedProperties(Led.LedPlus);
+                    update.LEDminus = GetPlusMinusLedProperties(Led.LedMinus);
                 }
                 // blinkCursor walks bits 7..0; a lamp byte is a blink pattern where each set bit
                 // lights the lamp for that step. Example: 0xF0 is on for the first half second and
@@ -249,11 +251,11 @@ namespace CPLink.Panel
 
                 backgroundWorker.ReportProgress(0, update);
                 // The sleep sets the blink rate; changing it changes the length of every pattern.
-                System.Threading.Thread.Sleep(125);
+                Thread.Sleep(125);
             }
         }
 
-        private LedProperties GetPlusMinusLedProperies(Led ledType)
+        private LedProperties GetPlusMinusLedProperties(Led ledType)
         {
             switch (ledType)
             {

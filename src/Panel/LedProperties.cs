@@ -29,13 +29,13 @@ namespace CPLink.Panel
         /// </summary>
         static LedProperties()
         {
-            GradientStopCollection collection = new GradientStopCollection()
+            GradientStopCollection greenStops = new GradientStopCollection()
             {
                 new GradientStop(Colors.White, 0.0),
                 new GradientStop(Color.FromRgb(180, 255, 0), 0.5),
                 new GradientStop(Colors.Lime, 1.0),
             };
-            RadialGradientBrush excellent = new RadialGradientBrush(collection);
+            RadialGradientBrush greenFill = new RadialGradientBrush(greenStops);
             // ShadowDepth 0 centres the shadow under the ellipse so it reads as a glow rather than
             // a drop shadow.
             DropShadowEffect green = new DropShadowEffect();
@@ -44,33 +44,33 @@ namespace CPLink.Panel
                 green.BlurRadius = 10;
                 green.ShadowDepth = 0;
             };
-            Green = new LedProperties(excellent,green);
+            Green = new LedProperties(greenFill,green);
 
-            RadialGradientBrush good = new RadialGradientBrush(Colors.White, Color.FromRgb(0xf0, 0xd0, 0x00));
+            RadialGradientBrush yellowFill = new RadialGradientBrush(Colors.White, Color.FromRgb(0xf0, 0xd0, 0x00));
             DropShadowEffect yellow = new DropShadowEffect();
             {
                 yellow.Color = Color.FromRgb(0xff, 0xff, 0xca);
                 yellow.BlurRadius = 10;
                 yellow.ShadowDepth = 0;
             };
-            Yellow = new LedProperties(good, yellow);
+            Yellow = new LedProperties(yellowFill, yellow);
 
             // Stops are listed out of offset order; the gradient still renders by offset, so 0.28
             // lies between 0.0 and 1.0.
-            GradientStopCollection collection2 = new GradientStopCollection()
+            GradientStopCollection redStops = new GradientStopCollection()
             {
                 new GradientStop(Color.FromRgb(0xff, 0xec, 0xac), 0.0),
                 new GradientStop(Colors.Red, 1.0),
                 new GradientStop(Color.FromRgb(0xff, 0xc5, 0x00), 0.28),
             };
-            RadialGradientBrush bad = new RadialGradientBrush(collection2);
+            RadialGradientBrush redFill = new RadialGradientBrush(redStops);
             DropShadowEffect red = new DropShadowEffect();
             {
                 red.Color = Color.FromRgb(0xff, 0xca, 0xca);
                 red.BlurRadius = 10;
                 red.ShadowDepth = 0;
             };
-            Red = new LedProperties(bad, red);
+            Red = new LedProperties(redFill, red);
 
             Off = new LedProperties(Brushes.Gray, null);
         }
