@@ -46,7 +46,7 @@ namespace CPLink.ViewModel
 
         private string fwver;
 
-        private object contentPresenter;
+        private object content;
         private bool displayOverlay;
         private int progressMaximum;
         private int progressValue;
@@ -248,11 +248,11 @@ namespace CPLink.ViewModel
         {
             get
             {
-                return this.contentPresenter;
+                return this.content;
             }
             private set
             {
-                this.contentPresenter = value;
+                this.content = value;
                 this.OnPropertyChanged("Content");
             }
         }
@@ -565,9 +565,9 @@ namespace CPLink.ViewModel
                             {
                                 // The root name "Settings" must stay the same as in OpenFile, or
                                 // saved files can no longer be read back.
-                                XmlSerializer so = new XmlSerializer(typeof(List<ParameterData>), new XmlRootAttribute("Settings"));
+                                XmlSerializer serializer = new XmlSerializer(typeof(List<ParameterData>), new XmlRootAttribute("Settings"));
                                 var toSave = this.parameterDictionary.Select(kvp => kvp.Value.GetData()).ToList();
-                                so.Serialize(s, toSave);
+                                serializer.Serialize(s, toSave);
                             }
                         }
                         catch (Exception)
@@ -592,8 +592,8 @@ namespace CPLink.ViewModel
                         {
                             using (Stream s = dialog.OpenFile())
                             {
-                                XmlSerializer so = new XmlSerializer(typeof(List<ParameterData>), new XmlRootAttribute("Settings"));
-                                var deserializedList = (List<ParameterData>)so.Deserialize(s);
+                                XmlSerializer serializer = new XmlSerializer(typeof(List<ParameterData>), new XmlRootAttribute("Settings"));
+                                var deserializedList = (List<ParameterData>)serializer.Deserialize(s);
                                 foreach (ParameterData pd in deserializedList)
                                 {
                                     // First throws when the file names a parameter missing from
@@ -911,9 +911,9 @@ namespace CPLink.ViewModel
         /// Function="F1 F3" becomes { "F1", "F3" }. The [0] index requires both attributes; without
         /// one it throws ArgumentOutOfRangeException. A duplicate Name makes ToDictionary throw.
         /// </summary>
-        private void LoadParameters(string xmldoc)
+        private void LoadParameters(string xml)
         {
-            XDocument xmlDoc = XDocument.Parse(xmldoc);
+            XDocument xmlDoc = XDocument.Parse(xml);
             this.parameterDictionary = xmlDoc.Root.Elements("Parameter").Select(x =>
             {
                 return new Parameter(x.Attribute("Name").Value, x.Elements("Value").Select(e => new Option(e.Value, e.Attribute("LocalizationID").Value)), 
